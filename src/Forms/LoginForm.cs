@@ -207,7 +207,6 @@ public class LoginForm : Form
             Font = new Font("Segoe UI", 10f),
             Location = new Point(0, y),
             Size = new Size(320, 32),
-            PlaceholderText = placeholder,
             BackColor = FieldBg,
             ForeColor = TextWhite,
             BorderStyle = BorderStyle.FixedSingle

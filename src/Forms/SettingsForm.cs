@@ -240,7 +240,6 @@ namespace KitchenLabelPrinter.Forms
             {
                 Font = new Font("Segoe UI", 10f),
                 Height = 34,
-                PlaceholderText = placeholder,
                 BackColor = FieldBg,
                 ForeColor = TextWhite,
                 BorderStyle = BorderStyle.FixedSingle,

@@ -108,7 +108,7 @@ namespace KitchenLabelPrinter.Services
                 }
 
                 // Verify session cookie is set and valid
-                var allCookies = _cookieContainer.GetAllCookies();
+                var allCookies = _cookieContainer.GetCookies(new Uri(_baseUrl));
                 Cookie? sessionCookie = null;
                 foreach (Cookie c in allCookies)
                 {
@@ -191,14 +191,16 @@ namespace KitchenLabelPrinter.Services
                     url += $"{(url.Contains("?") ? "&" : "?")}sector={sector}";
                 }
                 
-                var response = await _httpClient.GetStringAsync(url);
+                using var httpResponse = await _httpClient.GetAsync(url);
+                if (httpResponse.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new LabelApiResponse { Success = false, Error = "Sessão expirada. Faça login novamente." };
+                }
+                httpResponse.EnsureSuccessStatusCode();
+                var response = await httpResponse.Content.ReadAsStringAsync();
                 // A JSON null body yields null here despite the suppression operator; callers must
                 // still check.
                 return JsonSerializer.Deserialize<LabelApiResponse>(response)!;
-            }
-            catch (HttpRequestException httpEx) when (httpEx.StatusCode == HttpStatusCode.Unauthorized)
-            {
-                return new LabelApiResponse { Success = false, Error = "Sessão expirada. Faça login novamente." };
             }
             catch (HttpRequestException)
             {
