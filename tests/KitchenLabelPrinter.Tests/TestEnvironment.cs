@@ -1,17 +1,19 @@
-using System.Runtime.CompilerServices;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+[assembly: TestFramework("KitchenLabelPrinter.Tests.TestEnvironment", "KitchenLabelPrinter.Tests")]
 
 namespace KitchenLabelPrinter.Tests;
 
 /// <summary>
-/// Points every run's settings (LocalApplicationData follows XDG_DATA_HOME on Mono) and the
-/// winspool stand-in's printers at a fresh temporary folder, before any test touches AppConfig.
+/// Runs before any test: points the settings (LocalApplicationData follows XDG_DATA_HOME on Mono)
+/// and the winspool stand-in's printers at a fresh temporary folder, never at the user's.
 /// </summary>
-internal static class TestEnvironment
+public class TestEnvironment : XunitTestFramework
 {
     public static readonly string Root = Path.Combine(Path.GetTempPath(), "klp-tests-" + Guid.NewGuid().ToString("N"));
 
-    [ModuleInitializer]
-    internal static void Initialize()
+    public TestEnvironment(IMessageSink messageSink) : base(messageSink)
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
         Environment.SetEnvironmentVariable("WINSPOOL_DIR", Path.Combine(Root, "printers"));
