@@ -614,7 +614,7 @@ namespace KitchenLabelPrinter.Forms
                     OrderId = 9999,
                     OrderNumber = "999999",
                     CustomerName = "TESTE ETIQUETA",
-                    TableIdentifier = "MESA 01",
+                    TableIdentifier = "01",
                     DeliveryMethod = "table",
                     Items = new List<LabelItem>
                     {
