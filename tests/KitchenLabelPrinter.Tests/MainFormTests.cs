@@ -1,0 +1,77 @@
+using System.Diagnostics;
+using KitchenLabelPrinter.Forms;
+using KitchenLabelPrinter.Services;
+
+namespace KitchenLabelPrinter.Tests;
+
+[Collection("AppConfig")]
+public class MainFormTests : IClassFixture<PanelServer>
+{
+    private readonly PanelServer _server;
+
+    public MainFormTests(PanelServer server)
+    {
+        _server = server;
+    }
+
+    private static IEnumerable<Control> Descendants(Control parent) =>
+        parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+    private static void WaitFor(Func<bool> condition)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(clock.Elapsed < TimeSpan.FromSeconds(30), "timed out");
+            Thread.Sleep(100);
+        }
+    }
+
+    [Fact]
+    public async Task PollListsThenPrintsAndMarksTheSectorsLabels()
+    {
+        string folder = TestEnvironment.NewPrinter("Expedicao");
+        AppConfig.PrinterName = "Expedicao";
+        AppConfig.Sector = "kitchen";
+        AppConfig.PollIntervalSeconds = 1;
+        AppConfig.PaperWidth = 42;
+        AppConfig.CutPaper = true;
+        AppConfig.SoundEnabled = false;
+        AppConfig.PrintAutomatically = false;
+        var api = new ApiService(_server.Url);
+        Assert.True((await api.LoginAsync(PanelServer.Email, PanelServer.Password)).Success);
+
+        MainForm? form = null;
+        var ui = new Thread(() =>
+        {
+            form = new MainForm(api);
+            Application.Run(form);
+        });
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.Start();
+        var started = Stopwatch.StartNew();
+        string[] Rows() => form?.IsHandleCreated == true
+            ? (string[])form.Invoke(new Func<string[]>(() =>
+                Descendants(form).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()))
+            : [];
+
+        // With automatic printing off the labels are listed, but neither printed nor marked.
+        WaitFor(() => Rows().Contains("#000101") && Rows().Contains("#000102"));
+        // Past the startup poll, only the timer's polls run, one at a time.
+        Thread.Sleep(Math.Max(0, 4000 - (int)started.ElapsedMilliseconds));
+        Assert.Empty(Directory.GetFiles(folder));
+        Assert.Equal(2, (await api.PollProductionLabelsAsync("kitchen")).Labels.Count);
+
+        AppConfig.PrintAutomatically = true;
+        WaitFor(() => api.PollProductionLabelsAsync("kitchen").Result.Labels.Count == 0);
+        Thread.Sleep(1500);
+        form!.Invoke(new Action(form.Close));
+        ui.Join();
+
+        var documents = Directory.GetFiles(folder).OrderBy(f => f).Select(File.ReadAllText).ToArray();
+        Assert.Equal(4, documents.Length);
+        Assert.Contains(documents, d => d.Contains("PEDIDO: #000101") && d.Contains("2x Pao de Queijo"));
+        Assert.Contains(documents, d => d.Contains("PEDIDO: #000102") && d.Contains("1x X-Burguer") && !d.Contains("Suco"));
+        Assert.Equal(1, (await api.PollProductionLabelsAsync("bar")).Labels.Count(l => l.OrderId == 101));
+    }
+}
