@@ -14,9 +14,6 @@ public class MainFormTests : IClassFixture<PanelServer>
         _server = server;
     }
 
-    private static IEnumerable<Control> Descendants(Control parent) =>
-        parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
-
     private static void WaitFor(Func<bool> condition)
     {
         var clock = Stopwatch.StartNew();
@@ -41,19 +38,15 @@ public class MainFormTests : IClassFixture<PanelServer>
         var api = new ApiService(_server.Url);
         Assert.True((await api.LoginAsync(PanelServer.Email, PanelServer.Password)).Success);
 
-        MainForm? form = null;
-        var ui = new Thread(() =>
+        var form = UiThread.Invoke(() =>
         {
-            form = new MainForm(api);
-            Application.Run(form);
+            var main = new MainForm(api);
+            main.Show();
+            return main;
         });
-        ui.SetApartmentState(ApartmentState.STA);
-        ui.Start();
         var started = Stopwatch.StartNew();
-        string[] Rows() => form?.IsHandleCreated == true
-            ? (string[])form.Invoke(new Func<string[]>(() =>
-                Descendants(form).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()))
-            : [];
+        string[] Rows() => UiThread.Invoke(() =>
+            UiThread.Descendants(form).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
 
         // With automatic printing off the labels are listed, but neither printed nor marked.
         WaitFor(() => Rows().Contains("#000101") && Rows().Contains("#000102"));
@@ -65,8 +58,11 @@ public class MainFormTests : IClassFixture<PanelServer>
         AppConfig.PrintAutomatically = true;
         WaitFor(() => api.PollProductionLabelsAsync("kitchen").Result.Labels.Count == 0);
         Thread.Sleep(1500);
-        form!.Invoke(new Action(form.Close));
-        ui.Join();
+        UiThread.Invoke(() =>
+        {
+            form.Close();
+            return true;
+        });
 
         var documents = Directory.GetFiles(folder).OrderBy(f => f).Select(File.ReadAllText).ToArray();
         Assert.Equal(4, documents.Length);
