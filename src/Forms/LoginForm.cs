@@ -256,6 +256,9 @@ public class LoginForm : Form
         btnLogin.Text = "Conectando...";
         lblStatus.Text = "";
 
+        AppConfig.ServerUrl = txtUrl.Text.Trim();
+        _apiService.SetBaseUrl(AppConfig.ServerUrl);
+
         // The e-mail is trimmed but the password is sent exactly as typed, since spaces may be
         // part of it.
         var (success, error) = await _apiService.LoginAsync(txtEmail.Text.Trim(), txtPassword.Text);

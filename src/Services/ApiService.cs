@@ -37,6 +37,14 @@ namespace KitchenLabelPrinter.Services
         }
 
         /// <summary>
+        /// Points later calls at another server, stripping trailing slashes as the constructor does.
+        /// </summary>
+        public void SetBaseUrl(string baseUrl)
+        {
+            _baseUrl = baseUrl.TrimEnd('/');
+        }
+
+        /// <summary>
         /// Faz login usando EMAIL + SENHA.
         /// 1) GET /login para obter csrf_token e cookie de sessão
         /// 2) POST /login-submit com email, password e csrf_token
