@@ -168,7 +168,8 @@ public class LoginForm : Form
         lnkSettings.Click += (s, e) =>
         {
             AppConfig.ServerUrl = txtUrl.Text;
-            new SettingsForm().ShowDialog();
+            using var settingsForm = new SettingsForm();
+            settingsForm.ShowDialog();
         };
 
         // Enter key handling
@@ -257,6 +258,7 @@ public class LoginForm : Form
         lblStatus.Text = "";
 
         AppConfig.ServerUrl = txtUrl.Text.Trim();
+        AppConfig.Save();
         _apiService.SetBaseUrl(AppConfig.ServerUrl);
 
         // The e-mail is trimmed but the password is sent exactly as typed, since spaces may be

@@ -186,7 +186,7 @@ namespace KitchenLabelPrinter.Forms
             var btnSettings = CreateHeaderButton("⚙  Config.", 72);
             btnSettings.Location = new Point(66, 6);
             btnSettings.Click += (s, e) => {
-                var settingsForm = new SettingsForm();
+                using var settingsForm = new SettingsForm();
                 settingsForm.FormClosed += (s2, e2) => ReloadSettings();
                 settingsForm.ShowDialog();
             };
@@ -197,7 +197,7 @@ namespace KitchenLabelPrinter.Forms
             btnQuit.Click += (s, e) => {
                 _pollTimer?.Stop();
                 trayIcon?.Dispose();
-                Application.Restart();
+                Application.Exit();
             };
 
             btnPanel.Controls.AddRange(new Control[] { btnTest, btnSettings, btnQuit });
@@ -229,9 +229,10 @@ namespace KitchenLabelPrinter.Forms
             };
             lstLabels.DrawColumnHeader += (s, e) => {
                 using var hdrBrush = new SolidBrush(PanelBgAlt);
+                using var hdrFont = new Font("Segoe UI", 8.5f, FontStyle.Bold);
                 e.Graphics.FillRectangle(hdrBrush, e.Bounds);
                 TextRenderer.DrawText(e.Graphics, e.Header.Text,
-                    new Font("Segoe UI", 8.5f, FontStyle.Bold),
+                    hdrFont,
                     new Rectangle(e.Bounds.X + 8, e.Bounds.Y, e.Bounds.Width - 8, e.Bounds.Height),
                     TextGray, TextFormatFlags.VerticalCenter);
             };
@@ -417,7 +418,7 @@ namespace KitchenLabelPrinter.Forms
             _ = Task.Run(async () =>
             {
                 await Task.Delay(3000);
-                await PollLabelsAsync();
+                await (Task)this.Invoke(new Func<Task>(PollLabelsAsync));
             });
         }
 
@@ -425,7 +426,7 @@ namespace KitchenLabelPrinter.Forms
         /// Guarded by _isPolling so a timer tick that fires while an earlier poll is still awaiting
         /// the server returns at once instead of running a second poll and printing the same labels
         /// twice. The flag is a plain bool with no lock, so it only guards calls that run on the UI
-        /// thread; the 3-second startup poll runs from Task.Run on a pool thread.
+        /// thread; the 3-second startup poll waits on a pool thread, then is invoked on the UI thread.
         /// </summary>
         private async Task PollLabelsAsync()
         {

@@ -355,12 +355,11 @@ namespace KitchenLabelPrinter.Forms
                 int idx = cmbPrinterName.FindStringExact(AppConfig.PrinterName);
                 if (idx >= 0) cmbPrinterName.SelectedIndex = idx;
             }
-            // NumericUpDown.Value throws ArgumentOutOfRangeException when the stored value lies
-            // outside Minimum..Maximum, e.g. a saved poll interval of 2 against the 3..120 range,
-            // so the form would fail to open.
-            numPollInterval.Value = AppConfig.PollIntervalSeconds;
-            numPaperWidth.Value = AppConfig.PaperWidth;
-            numFooterLines.Value = AppConfig.FooterLines;
+            // NumericUpDown.Value throws ArgumentOutOfRangeException outside Minimum..Maximum, so a
+            // stored value out of range is shown at the nearest limit, e.g. a poll interval of 2 as 3.
+            numPollInterval.Value = Math.Max(numPollInterval.Minimum, Math.Min(numPollInterval.Maximum, AppConfig.PollIntervalSeconds));
+            numPaperWidth.Value = Math.Max(numPaperWidth.Minimum, Math.Min(numPaperWidth.Maximum, AppConfig.PaperWidth));
+            numFooterLines.Value = Math.Max(numFooterLines.Minimum, Math.Min(numFooterLines.Maximum, AppConfig.FooterLines));
             chkPrintAuto.Checked = AppConfig.PrintAutomatically;
             chkCutPaper.Checked = AppConfig.CutPaper;
             chkSound.Checked = AppConfig.SoundEnabled;

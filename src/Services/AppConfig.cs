@@ -37,7 +37,7 @@ namespace KitchenLabelPrinter.Services
 
         /// <summary>
         /// Serialization shape mirroring the static properties; missing JSON keys fall back to
-        /// null, 0 or false.
+        /// null or 0.
         /// </summary>
         private class ConfigData
         {
@@ -45,10 +45,10 @@ namespace KitchenLabelPrinter.Services
             public string? PrinterName { get; set; }
             public int PollIntervalSeconds { get; set; }
             public int PaperWidth { get; set; }
-            public int FooterLines { get; set; }
-            public bool PrintAutomatically { get; set; }
-            public bool CutPaper { get; set; }
-            public bool SoundEnabled { get; set; }
+            public int? FooterLines { get; set; }
+            public bool? PrintAutomatically { get; set; }
+            public bool? CutPaper { get; set; }
+            public bool? SoundEnabled { get; set; }
             public int LastPrintedId { get; set; }
             public string? Sector { get; set; }
         }
@@ -75,13 +75,12 @@ namespace KitchenLabelPrinter.Services
                         // interval or width is unusable.
                         PollIntervalSeconds = data.PollIntervalSeconds > 0 ? data.PollIntervalSeconds : PollIntervalSeconds;
                         PaperWidth = data.PaperWidth > 0 ? data.PaperWidth : PaperWidth;
-                        // Zero footer lines is allowed; only negatives are rejected.
-                        FooterLines = data.FooterLines >= 0 ? data.FooterLines : FooterLines;
-                        // Booleans are copied as read, so a file lacking these keys turns them off
-                        // rather than keeping the true defaults.
-                        PrintAutomatically = data.PrintAutomatically;
-                        CutPaper = data.CutPaper;
-                        SoundEnabled = data.SoundEnabled;
+                        // Zero footer lines is allowed; only negatives and a missing key are rejected.
+                        FooterLines = data.FooterLines >= 0 ? data.FooterLines.Value : FooterLines;
+                        // A file lacking the boolean keys keeps the current values.
+                        PrintAutomatically = data.PrintAutomatically ?? PrintAutomatically;
+                        CutPaper = data.CutPaper ?? CutPaper;
+                        SoundEnabled = data.SoundEnabled ?? SoundEnabled;
                         LastPrintedId = data.LastPrintedId;
                         Sector = data.Sector ?? Sector;
                     }

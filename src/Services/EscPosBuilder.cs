@@ -49,9 +49,9 @@ namespace KitchenLabelPrinter.Services
         /// <summary>Dupla altura ON (dobra verticalmente a fonte).</summary>
         public void DoubleHeightOn()
         {
-            // ESC ! 0x11 also sets double width, and ESC ! 0 resets every print mode, bold
-            // included.
-            AddBytes(ESC, (byte)'!', 0x11);
+            // ESC ! 0x10 sets double height in Font A; ESC ! sets every print mode at once, so
+            // this and ESC ! 0 also turn bold off.
+            AddBytes(ESC, (byte)'!', 0x10);
         }
 
         /// <summary>Dupla altura OFF (volta para fonte normal).</summary>

@@ -45,4 +45,20 @@ public class AppConfigTests
         Assert.Equal(42, AppConfig.PaperWidth);
         Assert.Equal(0, AppConfig.FooterLines);
     }
+
+    [Fact]
+    public void SettingsOpenWithStoredValuesOutsideTheFieldsRanges()
+    {
+        AppConfig.PollIntervalSeconds = 2;
+        AppConfig.PaperWidth = 100;
+        AppConfig.FooterLines = 20;
+
+        var values = UiThread.Invoke(() =>
+        {
+            using var form = new Forms.SettingsForm();
+            return UiThread.Descendants(form).OfType<NumericUpDown>().Select(n => n.Value).ToArray();
+        });
+
+        Assert.Equal(new decimal[] { 3, 80, 15 }, values);
+    }
 }

@@ -57,6 +57,9 @@ public class LoginFormTests : IClassFixture<PanelServer>
     {
         Assert.Equal(DialogResult.OK, SignIn(PanelServer.Email, PanelServer.Password).Result);
         Assert.Equal(_server.Url + "/", AppConfig.ServerUrl);
+        AppConfig.ServerUrl = "";
+        AppConfig.Load();
+        Assert.Equal(_server.Url + "/", AppConfig.ServerUrl);
     }
 
     [Fact]

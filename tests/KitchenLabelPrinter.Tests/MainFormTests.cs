@@ -24,6 +24,19 @@ public class MainFormTests : IClassFixture<PanelServer>
         }
     }
 
+    /// <summary>Signs in to the stand-in and shows the main window on the UI thread, as Program does.</summary>
+    private async Task<(ApiService, MainForm)> SignInAndShowMainForm()
+    {
+        var api = new ApiService(_server.Url);
+        Assert.True((await api.LoginAsync(PanelServer.Email, PanelServer.Password)).Success);
+        return (api, UiThread.Invoke(() =>
+        {
+            var main = new MainForm(api);
+            main.Show();
+            return main;
+        }));
+    }
+
     [Fact]
     public async Task PollListsThenPrintsAndMarksTheSectorsLabels()
     {
@@ -35,15 +48,7 @@ public class MainFormTests : IClassFixture<PanelServer>
         AppConfig.CutPaper = true;
         AppConfig.SoundEnabled = false;
         AppConfig.PrintAutomatically = false;
-        var api = new ApiService(_server.Url);
-        Assert.True((await api.LoginAsync(PanelServer.Email, PanelServer.Password)).Success);
-
-        var form = UiThread.Invoke(() =>
-        {
-            var main = new MainForm(api);
-            main.Show();
-            return main;
-        });
+        var (api, form) = await SignInAndShowMainForm();
         var started = Stopwatch.StartNew();
         string[] Rows() => UiThread.Invoke(() =>
             UiThread.Descendants(form).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
@@ -69,5 +74,24 @@ public class MainFormTests : IClassFixture<PanelServer>
         Assert.Contains(documents, d => d.Contains("PEDIDO: #000101") && d.Contains("2x Pao de Queijo"));
         Assert.Contains(documents, d => d.Contains("PEDIDO: #000102") && d.Contains("1x X-Burguer") && !d.Contains("Suco"));
         Assert.Equal(1, (await api.PollProductionLabelsAsync("bar")).Labels.Count(l => l.OrderId == 101));
+    }
+
+    [Fact]
+    public async Task TheStartupPollRunsOnTheFormsThread()
+    {
+        Control.CheckForIllegalCrossThreadCalls = true;
+        AppConfig.Sector = "bar";
+        AppConfig.PollIntervalSeconds = 60;
+        AppConfig.PrintAutomatically = false;
+        var (_, form) = await SignInAndShowMainForm();
+
+        // Within the timer's first minute only the startup poll runs; it lists the labels only if
+        // it works on the form's own thread.
+        WaitFor(() => UiThread.Invoke(() => UiThread.Descendants(form).OfType<ListView>().Single().Items.Count) > 0);
+        UiThread.Invoke(() =>
+        {
+            form.Close();
+            return true;
+        });
     }
 }

@@ -36,6 +36,8 @@ public class PrinterServiceTests
             Assert.Contains(text, docs[0]);
         }
         Assert.DoesNotContain("MESA MESA", docs[0]);
+        // Double height in the normal font, so the channel stays centered on the 42 columns.
+        Assert.Contains("\x1b!\x10" + new string(' ', 18) + "MESA 3\n", docs[0]);
         Assert.Equal("\x1dVA\x10", docs[1]);
     }
 
