@@ -522,10 +522,10 @@ namespace KitchenLabelPrinter.Forms
                 // 1. Update UI
                 this.Invoke(new Action(() =>
                 {
-                    var addonNames = new List<string>();
+                    var productNames = new List<string>();
                     foreach (var item in label.Items)
                     {
-                        addonNames.Add($"{item.Quantity}x {item.ProductName}");
+                        productNames.Add($"{item.Quantity}x {item.ProductName}");
                     }
 
                     var lvItem = new ListViewItem($"#{label.OrderNumber}");
@@ -536,8 +536,8 @@ namespace KitchenLabelPrinter.Forms
                         ? label.CustomerName.Substring(0, 18) + ".." : label.CustomerName);
                     lvItem.SubItems.Add(label.Items.Count.ToString());
                     // Same rule for the product summary at 40 characters: 38 characters plus "..".
-                    lvItem.SubItems.Add(string.Join(", ", addonNames).Length > 40
-                        ? string.Join(", ", addonNames).Substring(0, 38) + ".." : string.Join(", ", addonNames));
+                    lvItem.SubItems.Add(string.Join(", ", productNames).Length > 40
+                        ? string.Join(", ", productNames).Substring(0, 38) + ".." : string.Join(", ", productNames));
                     lvItem.SubItems.Add(DateTime.Now.ToString("HH:mm:ss"));
 
                     // Newest label goes on top; the oldest rows are dropped past 200 so the list
