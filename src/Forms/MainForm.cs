@@ -22,7 +22,7 @@ namespace KitchenLabelPrinter.Forms
         private Label lblConnection;
         private Label lblPrintedCount;
         private Label lblEmptyState;
-        private Panel lblStatusDot;
+        private Panel statusDot;
         private NotifyIcon trayIcon;
 
         // ── STATE ──────────────────────────────────────────
@@ -152,13 +152,13 @@ namespace KitchenLabelPrinter.Forms
                 AutoSize  = true
             };
 
-            lblStatusDot = new Panel
+            statusDot = new Panel
             {
                 Size      = new Size(8, 8),
                 Location  = new Point(310, 50),
                 BackColor = Yellow
             };
-            RoundControl(lblStatusDot, 8);
+            RoundControl(statusDot, 8);
 
             lblStatus = new Label
             {
@@ -201,7 +201,7 @@ namespace KitchenLabelPrinter.Forms
             };
 
             btnPanel.Controls.AddRange(new Control[] { btnTest, btnSettings, btnQuit });
-            topPanel.Controls.AddRange(new Control[] { lblTitle, lblBadge, lblConnection, lblStatusDot, lblStatus, btnPanel });
+            topPanel.Controls.AddRange(new Control[] { lblTitle, lblBadge, lblConnection, statusDot, lblStatus, btnPanel });
 
             // ── CENTER PANEL (Painel principal — NÃO DOCK para nao sobrepor os outros) ──
             var centerPanel = new Panel
@@ -437,7 +437,7 @@ namespace KitchenLabelPrinter.Forms
             {
                 lblStatus.Text      = "Verificando...";
                 lblStatus.ForeColor = Blue;
-                lblStatusDot.BackColor = Blue;
+                statusDot.BackColor = Blue;
 
                 var response = await _apiService.PollProductionLabelsAsync(AppConfig.Sector);
 
@@ -445,7 +445,7 @@ namespace KitchenLabelPrinter.Forms
                 {
                     lblStatus.Text      = "Sem resposta do servidor";
                     lblStatus.ForeColor = Red;
-                    lblStatusDot.BackColor = Red;
+                    statusDot.BackColor = Red;
                     return;
                 }
 
@@ -457,7 +457,7 @@ namespace KitchenLabelPrinter.Forms
                     {
                         lblStatus.Text      = "Sessao expirada! Reinicie o app.";
                         lblStatus.ForeColor = Red;
-                        lblStatusDot.BackColor = Red;
+                        statusDot.BackColor = Red;
                         MessageBox.Show("Sessao expirada. O app sera fechado.\nAbra novamente e faca login.",
                             "Sessao Expirada", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         Application.Exit();
@@ -466,7 +466,7 @@ namespace KitchenLabelPrinter.Forms
 
                     lblStatus.Text      = response.Error;
                     lblStatus.ForeColor = Yellow;
-                    lblStatusDot.BackColor = Yellow;
+                    statusDot.BackColor = Yellow;
                     return;
                 }
 
@@ -474,7 +474,7 @@ namespace KitchenLabelPrinter.Forms
                 {
                     lblStatus.Text      = $"Online  |  Nenhuma etiqueta pendente";
                     lblStatus.ForeColor = Green;
-                    lblStatusDot.BackColor = Green;
+                    statusDot.BackColor = Green;
                     return;
                 }
 
@@ -493,13 +493,13 @@ namespace KitchenLabelPrinter.Forms
                 // failed or were not printed because automatic printing is off are counted too.
                 lblStatus.Text      = $"{response.Labels.Count} etiqueta(s) processada(s)!";
                 lblStatus.ForeColor = Green;
-                lblStatusDot.BackColor = Green;
+                statusDot.BackColor = Green;
             }
             catch (Exception ex)
             {
                 lblStatus.Text      = "Erro: " + ex.Message;
                 lblStatus.ForeColor = Red;
-                lblStatusDot.BackColor = Red;
+                statusDot.BackColor = Red;
             }
             finally
             {
